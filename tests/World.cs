@@ -1,0 +1,86 @@
+// Loads the plug-in once per run, as BepInEx does, beside the game's panel, in a new working
+// directory; each test then starts a new world: a player at the origin, no chests, the settings
+// back at their defaults.
+using System.Collections.Generic;
+using System.IO;
+using RotaDoBau;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class World
+{
+    public static readonly InventoryGui Gui;
+    static readonly StringWriter output = new StringWriter();
+    static readonly List<GameObject> made = new List<GameObject>();
+    static readonly string groups;
+
+    static World()
+    {
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("chestroute").FullName);
+        System.Console.SetOut(output);
+        new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        Gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+        groups = Plugin.Grupos.Value;
+    }
+
+    public static Player Start()
+    {
+        Time.Advance(1f);
+        Gui.Hide();
+        Input.Held.Clear();
+        foreach (GameObject go in made) Object.Destroy(go);
+        made.Clear();
+        Plugin.Grupos.Value = groups;
+        Plugin.Pular.Value = "";
+        Plugin.MesmoTipo.Value = false;
+        Plugin.Arquivo.Save();
+        Player player = new GameObject("Player").AddComponent<Player>();
+        made.Add(player.gameObject);
+        Player.m_localPlayer = player;
+        output.GetStringBuilder().Clear();
+        return player;
+    }
+
+    public static string Output => output.ToString();
+
+    public static Container Chest(string name, float x, params ItemDrop.ItemData[] items)
+    {
+        Container chest = Prefabs.Chest(name, new Vector3(x, 0f, 0f), 16);
+        made.Add(chest.gameObject);
+        foreach (ItemDrop.ItemData item in items) chest.GetInventory().AddItem(item);
+        return chest;
+    }
+
+    public static ItemDrop.ItemData Item(string prefab, int count) => Prefabs.Item(prefab, count);
+
+    public static ItemDrop.ItemData Give(string prefab, int count)
+    {
+        ItemDrop.ItemData item = Item(prefab, count);
+        Player.m_localPlayer.GetInventory().AddItem(item);
+        return item;
+    }
+
+    public static void Open(Container chest)
+    {
+        Gui.Show(chest);
+        Gui.UpdateContainer();
+    }
+
+    public static void Click(string label) => Assert.True(EventSystem.Click(Gui.m_stackAllButton.transform.parent, label));
+
+    public static void Move(ItemDrop.ItemData item) => Gui.OnSelectedItem(Gui.m_playerGrid, item, InventoryGrid.Modifier.Move);
+
+    /// <summary>How many of the prefab the inventory holds.</summary>
+    public static int Count(Inventory inv, string prefab) =>
+        inv.GetAllItems().FindAll(i => i.m_dropPrefab.name == prefab).ConvertAll(i => i.m_stack).Sum();
+
+    static int Sum(this List<int> counts)
+    {
+        int n = 0;
+        foreach (int c in counts) n += c;
+        return n;
+    }
+}
