@@ -206,7 +206,7 @@ namespace RotaDoBau
                     if (ListaContem(Plugin.Pular.Value, Chave(item))) continue;
                     // Store only uses chests that match by item, group or type, never an empty
                     // chest, and here the open chest is allowed as a target.
-                    Container destino = Escolher(player, aberto, item, true, false);
+                    Container destino = Escolher(player, aberto, item, false, false);
                     if (Mover(inv, destino, item)) { algum = true; moveu++; }
                 }
                 if (!algum) break;
