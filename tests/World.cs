@@ -3,6 +3,7 @@
 // back at their defaults.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using RotaDoBau;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,7 +16,7 @@ static class World
     public static readonly InventoryGui Gui;
     static readonly StringWriter output = new StringWriter();
     static readonly List<GameObject> made = new List<GameObject>();
-    static readonly string groups;
+    static readonly string groups, prefixes, suffixes;
 
     static World()
     {
@@ -23,7 +24,8 @@ static class World
         System.Console.SetOut(output);
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
         Gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
-        groups = Plugin.Grupos.Value;
+        (groups, prefixes, suffixes) = (Plugin.Grupos.Value, Plugin.Prefixos.Value, Plugin.Sufixos.Value);
+        Gui.UpdateContainer();
     }
 
     public static Player Start()
@@ -33,9 +35,8 @@ static class World
         Input.Held.Clear();
         foreach (GameObject go in made) Object.Destroy(go);
         made.Clear();
-        Plugin.Grupos.Value = groups;
-        Plugin.Pular.Value = "";
-        Plugin.MesmoTipo.Value = false;
+        (Plugin.Ligado.Value, Plugin.Distancia.Value, Plugin.SoEmpilhavel.Value, Plugin.MesmoTipo.Value) = (true, 15f, true, false);
+        (Plugin.Grupos.Value, Plugin.Prefixos.Value, Plugin.Sufixos.Value, Plugin.Pular.Value) = (groups, prefixes, suffixes, "");
         Plugin.Arquivo.Save();
         Player player = new GameObject("Player").AddComponent<Player>();
         made.Add(player.gameObject);
@@ -46,19 +47,25 @@ static class World
 
     public static string Output => output.ToString();
 
-    public static Container Chest(string name, float x, params ItemDrop.ItemData[] items)
+    /// <summary>What the HUD showed, a message a line.</summary>
+    public static string Messages => string.Join("\n", Output.Split('\n').Where(l => l.StartsWith("message: ")));
+
+    public static Container Chest(string name, float x, params ItemDrop.ItemData[] items) => Chest(name, x, 16, items);
+
+    public static Container Chest(string name, float x, int slots, params ItemDrop.ItemData[] items)
     {
-        Container chest = Prefabs.Chest(name, new Vector3(x, 0f, 0f), 16);
+        Container chest = Prefabs.Chest(name, new Vector3(x, 0f, 0f), slots);
         made.Add(chest.gameObject);
         foreach (ItemDrop.ItemData item in items) chest.GetInventory().AddItem(item);
         return chest;
     }
 
-    public static ItemDrop.ItemData Item(string prefab, int count) => Prefabs.Item(prefab, count);
+    public static ItemDrop.ItemData Item(string prefab, int count, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material, int maxStack = 50) =>
+        Prefabs.Item(prefab, count, type, maxStack);
 
-    public static ItemDrop.ItemData Give(string prefab, int count)
+    public static ItemDrop.ItemData Give(string prefab, int count, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material, int maxStack = 50)
     {
-        ItemDrop.ItemData item = Item(prefab, count);
+        ItemDrop.ItemData item = Item(prefab, count, type, maxStack);
         Player.m_localPlayer.GetInventory().AddItem(item);
         return item;
     }
@@ -75,12 +82,5 @@ static class World
 
     /// <summary>How many of the prefab the inventory holds.</summary>
     public static int Count(Inventory inv, string prefab) =>
-        inv.GetAllItems().FindAll(i => i.m_dropPrefab.name == prefab).ConvertAll(i => i.m_stack).Sum();
-
-    static int Sum(this List<int> counts)
-    {
-        int n = 0;
-        foreach (int c in counts) n += c;
-        return n;
-    }
+        inv.GetAllItems().Where(i => i.m_dropPrefab.name == prefab).Sum(i => i.m_stack);
 }
