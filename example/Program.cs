@@ -28,7 +28,7 @@ while ((line = Console.ReadLine()) != null)
     {
         Play(a);
     }
-    catch (Exception e) when (e is FormatException or ArgumentException or IndexOutOfRangeException or InvalidOperationException)
+    catch (Exception e) when (e is FormatException or ArgumentException or IndexOutOfRangeException or OverflowException)
     {
         Console.WriteLine("error: " + e.Message);
     }
