@@ -15,16 +15,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; }
 
         public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public class InventoryGrid : MonoBehaviour
 {
-    public enum Modifier { Select, Split, Move }
+    public enum Modifier { Select, Move }
 }
 
 public class InventoryGui : MonoBehaviour

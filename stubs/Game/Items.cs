@@ -25,7 +25,7 @@ public class ItemDrop : MonoBehaviour
             public ItemType m_itemType;
         }
 
-        public enum ItemType { None, Material, Consumable, OneHandedWeapon, TwoHandedWeapon, Bow, Shield, Helmet, Chest, Legs, Ammo, Trophy, Tool, Misc }
+        public enum ItemType { None, Material, Consumable, OneHandedWeapon, Shield, Helmet, Ammo, Trophy, Tool, Misc }
     }
 }
 

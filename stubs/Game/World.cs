@@ -46,7 +46,7 @@ public class Player : MonoBehaviour
 
 public class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center }
 }
 
 /// <summary>One player's view of the network: everything is valid and owned here.</summary>

@@ -151,7 +151,7 @@ namespace UnityEngine
         internal Transform parentTransform;
 
         public Vector3 position { get; set; }
-        public Transform parent { get => parentTransform; set => SetParent(value); }
+        public Transform parent => parentTransform;
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
