@@ -24,13 +24,12 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>Copies the original's GameObject, its components and children, under parent.</summary>
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        /// <summary>Copies the component's GameObject, its components and children, under parent, and
+        /// returns the copy's matching component.</summary>
+        public static T Instantiate<T>(T original, Transform parent) where T : Component
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject copy = source.Copy(parent);
-            if (original is GameObject) return (T)(Object)copy;
-            return (T)(Object)copy.components[source.components.IndexOf((Component)(Object)original)];
+            GameObject source = original.gameObject;
+            return (T)source.Copy(parent).components[source.components.IndexOf(original)];
         }
 
         /// <summary>Calls OnDestroy on the object's components and children, and detaches it.</summary>
