@@ -633,8 +633,10 @@ namespace RotaDoBau
             {
                 escolhido = new GrupoInfo();
                 // A new group is named after the number of groups that exist, for example "group3"
-                // when there are two.
-                escolhido.Nome = "group" + (grupos.Count + 1);
+                // when there are two, or the next number that no group has taken yet.
+                int numero = grupos.Count + 1;
+                while (grupos.Exists(outro => outro.Nome == "group" + numero)) numero++;
+                escolhido.Nome = "group" + numero;
                 escolhido.Itens = new List<string>();
                 grupos.Add(escolhido);
             }

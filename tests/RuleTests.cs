@@ -93,6 +93,12 @@ public class RuleTests
         World.Click("Group");
         Assert.Equal("bb=y,z,x,w;c=q;group3=n", Plugin.Grupos.Value);
         Assert.EndsWith("message: Group bb\nmessage: Group group3\n", World.Output);
+        // After a merge leaves two groups, "group3" is taken, so the next new group is "group4".
+        World.Open(World.Chest("Both", 5f, World.Item("Q", 1), World.Item("Y", 1)));
+        World.Click("Group");
+        World.Open(World.Chest("Other", 6f, World.Item("M", 1)));
+        World.Click("Group");
+        Assert.Equal("bb=y,z,x,w,q;group3=n;group4=m", Plugin.Grupos.Value);
     }
 
     [Fact]
