@@ -31,8 +31,8 @@ public class JobTests
         World.Give("Wood", 20);
         World.Give("Stone", 10);
         World.Give("Resin", 5);
-        Container open = World.Chest("Wood", 3f, World.Item("Wood", 5));
-        Container stone = World.Chest("Stone", 5f, World.Item("Stone", 1));
+        Container open = World.Chest("Wood", 3f, Prefabs.Item("Wood", 5));
+        Container stone = World.Chest("Stone", 5f, Prefabs.Item("Stone", 1));
         Container empty = World.Chest("Empty", 4f);
         World.Open(open);
         World.Click("Store");
@@ -66,8 +66,8 @@ public class JobTests
     public void MoveClickSendsOnWhatTheOpenChestDidNotHoldAndTheLeftoverOfAFullOne()
     {
         Player player = World.Start();
-        Container open = World.Chest("Wood", 3f, World.Item("Wood", 5));
-        Container ore = World.Chest("Ore", 5f, World.Item("CopperOre", 1));
+        Container open = World.Chest("Wood", 3f, Prefabs.Item("Wood", 5));
+        Container ore = World.Chest("Ore", 5f, Prefabs.Item("CopperOre", 1));
         World.Open(open);
         World.Move(World.Give("TinOre", 4));
         World.Move(World.Give("Wood", 2));
@@ -77,7 +77,7 @@ public class JobTests
         Assert.Equal(3, World.Count(open.GetInventory(), "Resin"));
         Assert.EndsWith(")\nmessage: Sent to another chest\n", World.Output);
 
-        Container full = World.Chest("Small", 2f, 1, World.Item("Stone", 50));
+        Container full = World.Chest("Small", 2f, 1, Prefabs.Item("Stone", 50));
         World.Open(full);
         World.Move(World.Give("Flint", 6));
         Assert.Equal(6, World.Count(open.GetInventory(), "Flint"));
@@ -99,7 +99,7 @@ public class JobTests
     {
         World.Start();
         World.Click("Group");
-        World.Open(World.Chest("Misc", 3f, World.Item("Resin", 5), World.Item("Wood", 2)));
+        World.Open(World.Chest("Misc", 3f, Prefabs.Item("Resin", 5), Prefabs.Item("Wood", 2)));
         World.Click("Group");
         Assert.Contains(";wood=wood,finewood,corewood,roundlog,yggdrasilwood,resin;", Plugin.Grupos.Value);
         Input.Held.Add(KeyCode.RightControl);
@@ -121,7 +121,7 @@ public class JobTests
     {
         Player player = World.Start();
         ItemDrop.ItemData wood = World.Give("Wood", 30);
-        Container open = World.Chest("Wood", 3f, World.Item("Wood", 5));
+        Container open = World.Chest("Wood", 3f, Prefabs.Item("Wood", 5));
         World.Open(open);
         World.Move(wood);
         World.Click("Return");
@@ -146,7 +146,7 @@ public class JobTests
     public void AChestAnItemEntersOpensItsLidAndClosesIt085sLater()
     {
         World.Start();
-        Container ore = World.Chest("Ore", 6f, World.Item("CopperOre", 1));
+        Container ore = World.Chest("Ore", 6f, Prefabs.Item("CopperOre", 1));
         World.Open(World.Chest("Wood", 3f));
         World.Give("CopperOre", 5);
         World.Click("Store");

@@ -9,12 +9,12 @@ public class RuleTests
     public void StoreMatchesSameItemThenGroupThenTypeNearestFirstWithinDistance()
     {
         Player player = World.Start();
-        Container group = World.Chest("Tin", 2f, World.Item("TinOre", 1));
-        Container near = World.Chest("Copper6", 6f, World.Item("CopperOre", 1));
-        Container far = World.Chest("Copper9", 9f, World.Item("CopperOre", 1));
-        Container stone = World.Chest("Stone", 7f, World.Item("Stone", 1));
-        Container food = World.Chest("Food", 4f, World.Item("Jerky", 1, Consumable));
-        Container resin = World.Chest("Resin", 16f, World.Item("Resin", 1));
+        Container group = World.Chest("Tin", 2f, Prefabs.Item("TinOre", 1));
+        Container near = World.Chest("Copper6", 6f, Prefabs.Item("CopperOre", 1));
+        Container far = World.Chest("Copper9", 9f, Prefabs.Item("CopperOre", 1));
+        Container stone = World.Chest("Stone", 7f, Prefabs.Item("Stone", 1));
+        Container food = World.Chest("Food", 4f, Prefabs.Item("Jerky", 1, Consumable));
+        Container resin = World.Chest("Resin", 16f, Prefabs.Item("Resin", 1));
         World.Give("CopperOre", 10);
         World.Give("Flint", 10);
         World.Give("Bread", 2, Consumable);
@@ -37,10 +37,10 @@ public class RuleTests
     public void ChestsOnACartInUseElsewhereOrFullArePassedOver()
     {
         Player player = World.Start();
-        World.Chest("Cart", 2f, World.Item("Wood", 1));
-        World.Chest("Busy", 3f, World.Item("Wood", 1)).SetInUse(true);
-        World.Chest("Full", 4f, 1, World.Item("Wood", 50));
-        Container target = World.Chest("Storage", 9f, World.Item("Wood", 1));
+        World.Chest("Cart", 2f, Prefabs.Item("Wood", 1));
+        World.Chest("Busy", 3f, Prefabs.Item("Wood", 1)).SetInUse(true);
+        World.Chest("Full", 4f, 1, Prefabs.Item("Wood", 50));
+        Container target = World.Chest("Storage", 9f, Prefabs.Item("Wood", 1));
         World.Give("Wood", 10);
         World.Click("Store");
         Assert.Equal(11, World.Count(target.GetInventory(), "Wood"));
@@ -51,7 +51,7 @@ public class RuleTests
     public void StoreLeavesEquippedItemsNonStackingOnesWithStacksOnlyAndSkippedOnes()
     {
         Player player = World.Start();
-        Container chest = World.Chest("Gear", 3f, World.Item("Sword", 1, OneHandedWeapon, 1), World.Item("ArrowFlint", 1), World.Item("Stone", 1));
+        Container chest = World.Chest("Gear", 3f, Prefabs.Item("Sword", 1, OneHandedWeapon, 1), Prefabs.Item("ArrowFlint", 1), Prefabs.Item("Stone", 1));
         World.Give("Sword", 1, OneHandedWeapon, 1);
         World.Give("ArrowFlint", 20).m_equipped = true;
         World.Give("Stone", 5);
@@ -71,7 +71,7 @@ public class RuleTests
         Player player = World.Start();
         Plugin.Ligado.Value = false;
         Container open = World.Chest("Open", 3f);
-        Container wood = World.Chest("Wood", 4f, World.Item("Wood", 1));
+        Container wood = World.Chest("Wood", 4f, Prefabs.Item("Wood", 1));
         World.Give("Wood", 5);
         World.Click("Store");
         Assert.Equal(5, World.Count(player.GetInventory(), "Wood"));
@@ -86,17 +86,17 @@ public class RuleTests
     {
         World.Start();
         Plugin.Grupos.Value = "a=x;bb=y,z;c=q";
-        World.Open(World.Chest("Mixed", 3f, World.Item("X", 1), World.Item("Y", 1), World.Item("W", 1)));
+        World.Open(World.Chest("Mixed", 3f, Prefabs.Item("X", 1), Prefabs.Item("Y", 1), Prefabs.Item("W", 1)));
         World.Click("Group");
         Assert.Equal("bb=y,z,x,w;c=q", Plugin.Grupos.Value);
-        World.Open(World.Chest("New", 4f, World.Item("N", 1)));
+        World.Open(World.Chest("New", 4f, Prefabs.Item("N", 1)));
         World.Click("Group");
         Assert.Equal("bb=y,z,x,w;c=q;group3=n", Plugin.Grupos.Value);
         Assert.EndsWith("message: Group bb\nmessage: Group group3\n", World.Output);
         // After a merge leaves two groups, "group3" is taken, so the next new group is "group4".
-        World.Open(World.Chest("Both", 5f, World.Item("Q", 1), World.Item("Y", 1)));
+        World.Open(World.Chest("Both", 5f, Prefabs.Item("Q", 1), Prefabs.Item("Y", 1)));
         World.Click("Group");
-        World.Open(World.Chest("Other", 6f, World.Item("M", 1)));
+        World.Open(World.Chest("Other", 6f, Prefabs.Item("M", 1)));
         World.Click("Group");
         Assert.Equal("bb=y,z,x,w,q;group3=n;group4=m", Plugin.Grupos.Value);
     }
@@ -106,10 +106,10 @@ public class RuleTests
     {
         Player player = World.Start();
         (Plugin.Prefixos.Value, Plugin.Sufixos.Value) = ("mead,meadbase", "trollhide,hide");
-        World.Chest("Mead", 2f, World.Item("MeadTasty", 1));
-        Container meadbase = World.Chest("Meadbase", 5f, World.Item("MeadbaseHealth", 1));
-        World.Chest("Hide", 3f, World.Item("LoxHide", 1));
-        Container trollhide = World.Chest("Trollhide", 6f, World.Item("BigTrollHide", 1));
+        World.Chest("Mead", 2f, Prefabs.Item("MeadTasty", 1));
+        Container meadbase = World.Chest("Meadbase", 5f, Prefabs.Item("MeadbaseHealth", 1));
+        World.Chest("Hide", 3f, Prefabs.Item("LoxHide", 1));
+        Container trollhide = World.Chest("Trollhide", 6f, Prefabs.Item("BigTrollHide", 1));
         World.Give("MeadbaseStamina", 2);
         World.Give("TrollHide", 4);
         World.Click("Store");
@@ -122,7 +122,7 @@ public class RuleTests
     public void AChestWithoutEffectsPlaysTwoOfItsSoundsAndThePanelsEffect()
     {
         World.Start();
-        Container chest = World.Chest("Quiet", 3f, World.Item("Wood", 1));
+        Container chest = World.Chest("Quiet", 3f, Prefabs.Item("Wood", 1));
         chest.m_openEffects.m_effectPrefabs = new GameObject[0];
         foreach (string sound in new[] { "creak", "thud", "clink" })
             new GameObject(sound, typeof(ZSFX)).transform.SetParent(chest.transform);

@@ -60,12 +60,9 @@ static class World
         return chest;
     }
 
-    public static ItemDrop.ItemData Item(string prefab, int count, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material, int maxStack = 50) =>
-        Prefabs.Item(prefab, count, type, maxStack);
-
     public static ItemDrop.ItemData Give(string prefab, int count, ItemDrop.ItemData.ItemType type = ItemDrop.ItemData.ItemType.Material, int maxStack = 50)
     {
-        ItemDrop.ItemData item = Item(prefab, count, type, maxStack);
+        ItemDrop.ItemData item = Prefabs.Item(prefab, count, type, maxStack);
         Player.m_localPlayer.GetInventory().AddItem(item);
         return item;
     }
