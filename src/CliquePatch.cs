@@ -359,7 +359,7 @@ namespace RotaDoBau
                 Container c = p.GetComponent<Container>();
                 if (c == null) c = p.GetComponentInParent<Container>();
                 if (c == null || r.Contains(c)) continue;
-                if (NomeInseguro(((UnityEngine.Object)c.gameObject).name)) continue;
+                if (NomeInseguro(c.gameObject.name)) continue;
                 r.Add(c);
             }
             return r;
@@ -427,7 +427,7 @@ namespace RotaDoBau
                 // effect. Otherwise every item stored within the 0.85 s animation would rule out
                 // the chest that just took the previous one.
                 if (c != aberto && c.IsInUse() && !TampaNossa.Contains(c.GetInstanceID())) continue;
-                if (NomeInseguro(((UnityEngine.Object)c.gameObject).name)) continue;
+                if (NomeInseguro(c.gameObject.name)) continue;
                 Inventory inv = c.GetInventory();
                 // Space is checked before the match mode, so a matching chest that is full is
                 // passed over and the next nearest one is used.
@@ -807,7 +807,7 @@ namespace RotaDoBau
         {
             if (item == null) return "";
             string nome = "";
-            if (item.m_dropPrefab != null) nome = ((UnityEngine.Object)item.m_dropPrefab).name;
+            if (item.m_dropPrefab != null) nome = item.m_dropPrefab.name;
             if (string.IsNullOrEmpty(nome) && item.m_shared != null) nome = item.m_shared.m_name;
             if (string.IsNullOrEmpty(nome)) return "";
             nome = nome.ToLowerInvariant();
