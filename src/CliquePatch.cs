@@ -18,7 +18,7 @@ namespace RotaDoBau
         /// A private field of the game. If it is not found, no chest ever counts as open.
         /// </summary>
         static readonly FieldInfo CampoAberto = AccessTools.Field(typeof(InventoryGui), "m_currentContainer");
-        static Button botao;
+        static Button botaoGuardar;
         static Button botaoGrupo;
         static Button botaoVoltar;
         static bool armado;
@@ -47,8 +47,8 @@ namespace RotaDoBau
         {
             guiAtual = gui;
             if (gui == null || gui.m_stackAllButton == null) return;
-            if (botao == null)
-                botao = CriarBotao(gui, "RotaDoBauGuardar", "Store", 1, new Color(0.35f, 0.62f, 0.38f, 1f), () => GuardarTudo());
+            if (botaoGuardar == null)
+                botaoGuardar = CriarBotao(gui, "RotaDoBauGuardar", "Store", 1, new Color(0.35f, 0.62f, 0.38f, 1f), () => GuardarTudo());
             if (botaoGrupo == null)
                 botaoGrupo = CriarBotao(gui, "RotaDoBauGrupo", "Group", 2, new Color(0.75f, 0.62f, 0.25f, 1f), () => ClicarGrupo());
             if (botaoVoltar == null)
