@@ -8,7 +8,7 @@ using Xunit;
 public class JobTests
 {
     [Fact]
-    public void LoadWritesTheTenSettingsAndPatchesThePanel()
+    public void LoadWritesTheTenSettingsToTheConfigFile()
     {
         World.Start();
         string cfg = File.ReadAllText(Path.Combine("BepInEx", "config", "renrivo.ChestRoute.cfg"));
@@ -16,12 +16,6 @@ public class JobTests
             "Group = true", "SameType = false", "[Groups]", "List = valuables=coins,ruby", "Prefixes = trophy,arrow,mead",
             "Suffixes = seeds,pelt,hide,cone", "[Store]", "Skip = \n", "## Distance, in meters, used to look for chests." })
             Assert.Contains(line, cfg);
-
-        World.Open(World.Chest("Wood", 3f));
-        Transform panel = World.Gui.m_stackAllButton.transform.parent;
-        Assert.Equal(4, panel.childCount);
-        string[] labels = { "Stack All", "Store", "Group", "Return" };
-        for (int i = 0; i < 4; i++) Assert.Equal(labels[i], panel.GetChild(i).GetComponentInChildren<TMP_Text>().text);
     }
 
     [Fact]
@@ -54,9 +48,12 @@ public class JobTests
         Assert.Equal(4, panel.childCount);
         Vector2 stackAll = World.Gui.m_stackAllButton.GetComponent<RectTransform>().anchoredPosition;
         Color[] colors = { new Color(0.35f, 0.62f, 0.38f, 1f), new Color(0.75f, 0.62f, 0.25f, 1f), new Color(0.72f, 0.32f, 0.24f, 1f) };
+        string[] labels = { "Stack All", "Store", "Group", "Return" };
+        Assert.Equal(labels[0], panel.GetChild(0).GetComponentInChildren<TMP_Text>().text);
         for (int row = 1; row <= 3; row++)
         {
             Transform button = panel.GetChild(row);
+            Assert.Equal(labels[row], button.GetComponentInChildren<TMP_Text>().text);
             Assert.Equal(stackAll + new Vector2(180f, -34f * (row - 1)), button.GetComponent<RectTransform>().anchoredPosition);
             Assert.Equal(colors[row - 1], button.GetComponent<Image>().color);
         }
