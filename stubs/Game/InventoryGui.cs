@@ -48,18 +48,21 @@ public class InventoryGui : MonoBehaviour
     {
         Hide();
         m_currentContainer = container;
-        container.SetInUse(true);
-        container.m_open?.SetActive(true);
-        container.m_closed?.SetActive(false);
+        SetOpen(container, true);
     }
 
     public void Hide()
     {
         if (m_currentContainer == null) return;
-        m_currentContainer.SetInUse(false);
-        m_currentContainer.m_open?.SetActive(false);
-        m_currentContainer.m_closed?.SetActive(true);
+        SetOpen(m_currentContainer, false);
         m_currentContainer = null;
+    }
+
+    static void SetOpen(Container container, bool open)
+    {
+        container.SetInUse(open);
+        container.m_open?.SetActive(open);
+        container.m_closed?.SetActive(!open);
     }
 
     public bool IsContainerOpen() => m_currentContainer != null;
